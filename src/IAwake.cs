@@ -1,0 +1,8 @@
+using InjectionLibrary.Attributes;
+
+namespace TellaVex;
+
+[InjectInterface(typeof(TerrainObstacleTrigger))]
+public interface IAwake {
+	void Awake();
+}
