@@ -1,0 +1,10 @@
+namespace TellaVex {
+    public class Crucible : Crafter
+    {
+        public override void OnNetworkSpawn()
+        {
+            recipeList = Plugin.crucible;
+        }
+
+    }
+}
