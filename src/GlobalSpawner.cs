@@ -93,5 +93,49 @@ namespace TellaVex
                 thisObject.GetComponent<GrabbableObject>().SetScrapValue(value);
             }
         }
+
+        protected override void __initializeVariables()
+        {
+            base.__initializeVariables();
+        }
+
+        protected override void __initializeRpcs()
+        {
+            base.__registerRpc(4034897490u, __rpc_handler_4034897490, "SpawnItemServerRpc");
+            base.__registerRpc(978084037u, __rpc_handler_978084037, "SpawnItemClientRpc");
+            base.__initializeRpcs();
+        }
+        private static void __rpc_handler_4034897490(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening)
+            {
+                return;
+            }
+            ByteUnpacker.ReadValueBitPacked(reader, out int itemList);
+            reader.ReadValueSafe(out float posX);
+            reader.ReadValueSafe(out float posY);
+            reader.ReadValueSafe(out float posZ);
+            target.__rpc_exec_stage = __RpcExecStage.Server;
+            ((GlobalSpawner)target).SpawnItemServerRpc(itemList, posX, posY, posZ);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+        private static void __rpc_handler_978084037(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening)
+            {
+                return;
+            }
+            reader.ReadValueSafe(out NetworkObjectReference netObjRef, default);
+            ByteUnpacker.ReadValueBitPacked(reader, out int value);
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((GlobalSpawner)target).SpawnItemClientRpc(netObjRef, value);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+        protected internal override string __getTypeName()
+        {
+            return "GlobalSpawner";
+        }
     }
 }

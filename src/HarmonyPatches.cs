@@ -172,6 +172,8 @@ namespace TellaVex
             }
             AddRecipe(Plugin.workbench, LorrolorCraftCfg.workbenchCraftList.Value);
             AddRecipe(Plugin.crucible, LorrolorCraftCfg.crucibleCraftList.Value);
+            AddRecipe(Plugin.sawmill, LorrolorCraftCfg.sawmillCraftList.Value);
+            AddRecipe(Plugin.crusher, LorrolorCraftCfg.crusherCraftList.Value);
 
             //Rake settings
             if (LorrolorCraftCfg.rakeEnable.Value)

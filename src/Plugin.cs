@@ -144,7 +144,7 @@ namespace TellaVex
 
             RegisterRecipe(crusher, itemList[22], [[61, 1]], [], 1, 1, 1, 5, 10, 0.3f);
 
-            LethalLevelLoaderNetworkManager.RegisterNetworkPrefab(bundle.LoadAsset<GameObject>("Assets/LorrolorCrafting/Prefab/MMCraftSpawn.prefab"));
+            LethalLevelLoaderNetworkManager.RegisterNetworkPrefab(bundle.LoadAsset<GameObject>("Assets/LorrolorCrafting/Prefab/CyneRaSpawn.prefab"));
             LethalLevelLoaderNetworkManager.RegisterNetworkPrefab(bundle.LoadAsset<GameObject>("Assets/LorrolorCrafting/Prefab/Hazard/RakeTrap0.prefab"));
 
             // The extended mod is only handed to LethalLevelLoader when the DawnLib path is not in
