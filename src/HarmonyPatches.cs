@@ -27,7 +27,7 @@ namespace TellaVex
                     {
                         CustomText += $"\n* {storeItem.UnlockableItem.unlockableName}    //    Price: ${storeItem.ItemCost}";
                     }
-                    BuyingNode.displayText = BuyingNode.displayText.Insert(BuyingNode.displayText.IndexOf(":") + 1, CustomText);
+                    BuyingNode.displayText = BuyingNode.displayText.Insert(BuyingNode.displayText.IndexOf("SHIP UPGRADES:") + "SHIP UPGRADES:".Length, CustomText);
                 }
             }
             catch
