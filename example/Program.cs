@@ -91,10 +91,12 @@ while ((line = Console.ReadLine()) != null)
     catch (Exception e)
     {
         Console.WriteLine($"error: {(e is System.Reflection.TargetInvocationException ? e.InnerException : e).Message}");
+        continue;
     }
     if (words[0] == "look") continue;
     List<string> after = Look();
-    foreach (string changed in Diff(before, after, "-").Concat(Diff(after, before, "+"))) Console.WriteLine(changed);
+    List<string> changes = Diff(before, after, "-").Concat(Diff(after, before, "+")).ToList();
+    Console.WriteLine(changes.Count > 0 ? string.Join('\n', changes) : "(nothing happened)");
 }
 
 // Lines of `a` that `b` lacks, counted as a multiset.
