@@ -290,6 +290,7 @@ public class RoundManager : NetworkBehaviour
             if (Math.Abs(tree.transform.position.x - pos.x) + Math.Abs(tree.transform.position.z - pos.z) < 1f) Destroy(tree.gameObject);
     }
 
+    // The level's map objects stand in local 2, where the mod's transpiler reads them.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SpawnMapObjects()
     {

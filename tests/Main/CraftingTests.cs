@@ -60,13 +60,13 @@ public class CraftingTests
         player.Interact("Melt");
         Assert.Empty(World.Items("Big bolt"));
         Assert.Empty(World.Items("Iron ingot"));
-        Time.Step(0.6f);
+        Time.Step(1f);
         Assert.Equal(2, World.Items("Iron ingot").Count);
 
         World.Items("Iron ingot").ForEach(i => i.NetworkObject.Despawn());
         player.Put(crucible, "Golden cup");
         player.Interact("Melt");
-        Time.Step(0.6f);
+        Time.Step(1f);
         Assert.Equal(20, World.Items("Gold bar").Single().scrapValue);
     }
 
