@@ -86,7 +86,6 @@ namespace BepInEx.Configuration
 {
     public class ConfigEntry<T>
     {
-        internal string section, key, description;
         public T Value { get; set; }
     }
 
@@ -112,7 +111,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            var entry = new ConfigEntry<T> { section = section, key = key, description = description, Value = defaultValue };
+            var entry = new ConfigEntry<T> { Value = defaultValue };
             if (read.TryGetValue((section, key), out string text))
                 entry.Value = (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
             entries.Add((section, key, description, () => Convert.ToString(entry.Value, CultureInfo.InvariantCulture)));
