@@ -14,13 +14,13 @@ public static class ES3
     // HOST: the folder the save files go to.
     public static string SaveFolder = "saves";
 
-    static string File(string filePath) => Path.Combine(SaveFolder, filePath + ".json");
-    static JObject Read(string filePath) => System.IO.File.Exists(File(filePath)) ? JObject.Parse(System.IO.File.ReadAllText(File(filePath))) : new JObject();
+    static string PathOf(string filePath) => Path.Combine(SaveFolder, filePath + ".json");
+    static JObject Read(string filePath) => File.Exists(PathOf(filePath)) ? JObject.Parse(File.ReadAllText(PathOf(filePath))) : new JObject();
 
     static void Write(string filePath, JObject data)
     {
         Directory.CreateDirectory(SaveFolder);
-        System.IO.File.WriteAllText(File(filePath), data.ToString());
+        File.WriteAllText(PathOf(filePath), data.ToString());
     }
 
     public static void Save<T>(string key, T value, string filePath, ES3Settings settings = null)

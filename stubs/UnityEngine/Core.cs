@@ -63,8 +63,14 @@ namespace UnityEngine
 
         internal static Coroutine Run(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine.MoveNext()) waiting.Add((owner, routine, time + ((routine.Current as WaitForSeconds)?.seconds ?? 0f)));
+            Resume(owner, routine);
             return new Coroutine();
+        }
+
+        // Runs the routine to its next yield and keeps it waiting until the time that yield asks.
+        static void Resume(MonoBehaviour owner, IEnumerator routine)
+        {
+            if (routine.MoveNext()) waiting.Add((owner, routine, time + ((routine.Current as WaitForSeconds)?.seconds ?? 0f)));
         }
 
         // HOST: time passes. The clock and the coroutines run frame by frame; work posted to the
@@ -78,8 +84,7 @@ namespace UnityEngine
                 foreach (var entry in waiting.Where(w => time >= w.at - 0.0001f).ToList())
                 {
                     waiting.Remove(entry);
-                    if (entry.owner && entry.routine.MoveNext())
-                        waiting.Add((entry.owner, entry.routine, time + ((entry.routine.Current as WaitForSeconds)?.seconds ?? 0f)));
+                    if (entry.owner) Resume(entry.owner, entry.routine);
                 }
             }
             TimeSpan left = end - DateTime.UtcNow;

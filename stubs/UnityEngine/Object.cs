@@ -85,7 +85,7 @@ namespace UnityEngine
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var made = new List<GameObject>();
             GameObject copy = CopyTree(root, map, made);
-            foreach (var pair in map.ToList())
+            foreach (var pair in map)
                 if (pair.Key is Component from)
                     foreach (FieldInfo f in SerializedFields(from.GetType())) f.SetValue(pair.Value, CopyValue(f.GetValue(from), map));
             copy.transform.SetParent(parent);
