@@ -358,7 +358,7 @@ namespace TellaVex
                             }
                         }
                     }
-                    foreach (string tools in component[2].Split('|'))
+                    foreach (string tools in component[2].Split('|', StringSplitOptions.RemoveEmptyEntries))
                     {
                         toolType.Add(Int16.Parse(tools, CultureInfo.InvariantCulture));
                     }

@@ -68,6 +68,13 @@ public class CraftingTests
         player.Interact("Melt");
         Time.Step(1f);
         Assert.Equal(20, World.Items("Gold bar").Single().scrapValue);
+
+        World.Items("Gold bar").Single().NetworkObject.Despawn();
+        player.Put(crucible, "Tragedy");
+        player.Interact("Melt");
+        Time.Step(1f);
+        Assert.Single(World.Items("Iron frame"));
+        Assert.Single(World.Items("Metal bar"));
     }
 
     [Fact]

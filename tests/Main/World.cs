@@ -37,7 +37,7 @@ static class World
             Craft as Log = Cookie pan
             [Custom Crafting Recipes]
             Custom Workbench Recipes = Rope : 1 : 0 : 56;2 : 5
-            Custom Crucible Recipes = Iron frame|Metal bar : 1 : 0 : 32;2 : 5
+            Custom Crucible Recipes = Iron frame|Metal bar : 1 :  : 64;1 : 5
             Custom Sawmill Recipes = Stick : 3 : 0 : 25;1 : 5
             Custom Crusher Recipes = Paper : 1 : x : 61;1 : 5
             """);
