@@ -56,6 +56,7 @@ namespace TellaVex
                     {
                         targetItem = rootObj.gameObject.AddComponent<Ingredient>();
                         targetItem.ingredient = sourceItem.ingredient;
+                        targetItem.tool = sourceItem.tool;
                     }
                 }
             }
@@ -78,20 +79,20 @@ namespace TellaVex
             {
                 return;
             }
-            string[] hammerList = LorrolorCraftCfg.hammerList.Value.Split(',');
-            string[] sawList = LorrolorCraftCfg.sawList.Value.Split(',');
-            string[] axeList = LorrolorCraftCfg.axeList.Value.Split(',');
-            string[] logList = LorrolorCraftCfg.logList.Value.Split(',');
-            string[] plankList = LorrolorCraftCfg.plankList.Value.Split(',');
-            string[] sheetList = LorrolorCraftCfg.metalSheetList.Value.Split(',').Concat(new string[] { "Metal sheet" }).ToArray();
-            string[] barList = LorrolorCraftCfg.metalBarList.Value.Split(',');
-            string[] goldMelt = LorrolorCraftCfg.goldMeltList.Value.Split(',').Concat(new string[] { "Golden cup", "Ring" }).ToArray();
-            string[] ironMelt = LorrolorCraftCfg.ironMeltList.Value.Split(',').Concat(new string[] { "Big bolt", "Large axle", "V-type engine", "Garbage lid" }).ToArray();
-            string[] aluminiumMelt = LorrolorCraftCfg.aluminiumMeltList.Value.Split(',').Concat(new string[] { "Cookie pan", "Red soda", "Stop sign", "Yield sign" }).ToArray();
-            string[] brassMelt = LorrolorCraftCfg.brassMeltList.Value.Split(',').Concat(new string[] { "Bell", "Cash register", "Magnifying glass" }).ToArray();
-            string[] copperMelt = LorrolorCraftCfg.copperMeltList.Value.Split(',');
-            string[] paperScrap = LorrolorCraftCfg.paperScrapList.Value.Split(',');
-            string[] ingredList = LorrolorCraftCfg.ingredientList.Value.Split(',');
+            string[] hammerList = LorrolorCraftCfg.hammerList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] sawList = LorrolorCraftCfg.sawList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] axeList = LorrolorCraftCfg.axeList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] logList = LorrolorCraftCfg.logList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] plankList = LorrolorCraftCfg.plankList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] sheetList = LorrolorCraftCfg.metalSheetList.Value.Split(',', StringSplitOptions.TrimEntries).Concat(new string[] { "Metal sheet" }).ToArray();
+            string[] barList = LorrolorCraftCfg.metalBarList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] goldMelt = LorrolorCraftCfg.goldMeltList.Value.Split(',', StringSplitOptions.TrimEntries).Concat(new string[] { "Golden cup", "Ring" }).ToArray();
+            string[] ironMelt = LorrolorCraftCfg.ironMeltList.Value.Split(',', StringSplitOptions.TrimEntries).Concat(new string[] { "Big bolt", "Large axle", "V-type engine", "Garbage lid" }).ToArray();
+            string[] aluminiumMelt = LorrolorCraftCfg.aluminiumMeltList.Value.Split(',', StringSplitOptions.TrimEntries).Concat(new string[] { "Cookie pan", "Red soda", "Stop sign", "Yield sign" }).ToArray();
+            string[] brassMelt = LorrolorCraftCfg.brassMeltList.Value.Split(',', StringSplitOptions.TrimEntries).Concat(new string[] { "Bell", "Cash register", "Magnifying glass" }).ToArray();
+            string[] copperMelt = LorrolorCraftCfg.copperMeltList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] paperScrap = LorrolorCraftCfg.paperScrapList.Value.Split(',', StringSplitOptions.TrimEntries);
+            string[] ingredList = LorrolorCraftCfg.ingredientList.Value.Split(',', StringSplitOptions.TrimEntries);
 
             foreach (Item item in __instance.allItemsList.itemsList)
             {
@@ -191,7 +192,7 @@ namespace TellaVex
                     }
                     foreach (ContentTag tag in level.ContentTags)
                     {
-                        foreach (string loopItem in LorrolorCraftCfg.rakeSpawn1.Value.Split(','))
+                        foreach (string loopItem in LorrolorCraftCfg.rakeSpawn1.Value.Split(',', StringSplitOptions.TrimEntries))
                         {
                             if (loopItem == string.Empty)
                             {
@@ -219,7 +220,7 @@ namespace TellaVex
                             }
                         }
                     }
-                    foreach (string loopPlanet in LorrolorCraftCfg.rakeSpawn2.Value.Split(','))
+                    foreach (string loopPlanet in LorrolorCraftCfg.rakeSpawn2.Value.Split(',', StringSplitOptions.TrimEntries))
                     {
                         if (loopPlanet == string.Empty)
                         {

@@ -88,7 +88,7 @@ public class LoadTests
         var weights = PatchedContent.ExtendedLevels.ToDictionary(l => l.NumberlessPlanetName, l => l.SelectableLevel.spawnableOutsideObjects
             .Where(o => o.spawnableObject.name == "RakeTrap0").Select(o => o.randomAmount.Evaluate(0)));
         Assert.Equal(new float[] { 8, 5 }, weights["Experimentation"]);
-        Assert.Equal(new float[] { 8, 4 }, weights["Assurance"]);
+        Assert.Equal(new float[] { 8, 4, 3 }, weights["Assurance"]);
         Assert.Equal(new float[] { 8, 10 }, weights["March"]);
     }
 
@@ -98,8 +98,11 @@ public class LoadTests
         World.Host();
         var bolt = new GameObject("Big bolt").AddComponent<GrabbableObject>();
         bolt.itemProperties = World.Item("Big bolt");
+        var sign = new GameObject("Yield sign").AddComponent<GrabbableObject>();
+        sign.itemProperties = World.Item("Yield sign");
         StartOfRound.Instance.Start();
         Assert.Equal(new short[] { 31 }, bolt.Ids());
+        Assert.Equal(0, sign.GetComponent<Ingredient>().tool);
     }
 
     [Fact]

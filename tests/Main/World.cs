@@ -21,6 +21,9 @@ static class World
 
     static World()
     {
+        // The tests run the game's main thread on a pool thread that sleeps in Time.Step; spare pool
+        // threads let an awaited Task.Delay's timer post back in time instead of waiting for one.
+        System.Threading.ThreadPool.SetMinThreads(16, 16);
         Paths.GameRootPath = Directory.CreateTempSubdirectory("lorrolor").FullName;
         ES3.SaveFolder = Path.Combine(Paths.GameRootPath, "saves");
         Cfg = Path.Combine(Paths.ConfigPath, "ObleDor.CraftCore.cfg");
@@ -31,15 +34,17 @@ static class World
             [Store Setup]
             Hammer Price = 25
             [Custom Tools]
-            Works as Hammer = Yield sign
+            Works as Hammer = Stop sign, Yield sign
             [Custom Ingredients]
-            Craft as Custom Ingredient = Bell;70
+            Craft as Custom Ingredient = Cash register;71, Bell;70
             Craft as Log = Cookie pan
             [Custom Crafting Recipes]
             Custom Workbench Recipes = Rope : 1 : 0 : 56;2 : 5
             Custom Crucible Recipes = Iron frame|Metal bar : 1 :  : 64;1 : 5
             Custom Sawmill Recipes = Stick : 3 : 0 : 25;1 : 5
             Custom Crusher Recipes = Paper : 1 : x : 61;1 : 5
+            [Hazard Spawn]
+            Rake Trap By Key = Assurance:3, Experimentation:5
             """);
         BepInEx.Logging.Logger.Logged += Log.Add;
         Chainloader.Load(typeof(Plugin).Assembly);
