@@ -105,16 +105,14 @@ namespace TellaVex
             RegisterRecipe(workbench, itemList[7], [[27, 2], [25, 1]], [], 3, 3, 1, 5, 5, 0.25f);
             RegisterRecipe(workbench, itemList[1], [[30, 1], [25, 1]], [], 2, 2, 1, 5, 5, 0.25f);
             RegisterRecipe(workbench, itemList[16], [[27, 1], [30, 2]], [], 3, 3, 1, 5, 5, 0.25f);
-            // new short[1] gives a tools list holding a single 0, the same as the first entry of
-            // the lists below.
-            RegisterRecipe(workbench, itemList[13], [[32, 5]], new short[1], 5, 5, 1, 5, 10, 0.25f);
-            RegisterRecipe(workbench, itemList[14], [[32, 1]], [.. new short[] { 0, 2 }], 1, 1, 1, 5, 5, 0.25f);
-            RegisterRecipe(workbench, itemList[15], [[34, 1]], [.. new short[] { 0, 2 }], 1, 1, 1, 5, 5, 0.25f);
-            RegisterRecipe(workbench, itemList[17], [[38, 1]], [.. new short[] { 0, 2 }], 1, 1, 1, 5, 5, 0.25f);
-            RegisterRecipe(workbench, itemList[18], [[56, 1]], [.. new short[] { 0, 3 }], 1, 1, 1, 5, 5, 0.25f);
-            RegisterRecipe(workbench, itemList[19], [[27, 2], [32, 1], [57, 1]], [.. new short[] { 0, 2, 3, 6 }], 4, 4, 1, 5, 10, 0.25f);
-            RegisterRecipe(workbench, itemList[20], [[58, 1], [39, 2], [20, 2]], [.. new short[] { 0, 2, 3, 7 }], 5, 5, 1, 5, 10, 0.5f);
-            RegisterRecipe(workbench, itemList[21], [[58, 1], [32, 2], [27, 2], [20, 4]], [.. new short[] { 0, 2, 3 }], 9, 9, 1, 5, 10, 0.5f);
+            RegisterRecipe(workbench, itemList[13], [[32, 5]], [0], 5, 5, 1, 5, 10, 0.25f);
+            RegisterRecipe(workbench, itemList[14], [[32, 1]], [0, 2], 1, 1, 1, 5, 5, 0.25f);
+            RegisterRecipe(workbench, itemList[15], [[34, 1]], [0, 2], 1, 1, 1, 5, 5, 0.25f);
+            RegisterRecipe(workbench, itemList[17], [[38, 1]], [0, 2], 1, 1, 1, 5, 5, 0.25f);
+            RegisterRecipe(workbench, itemList[18], [[56, 1]], [0, 3], 1, 1, 1, 5, 5, 0.25f);
+            RegisterRecipe(workbench, itemList[19], [[27, 2], [32, 1], [57, 1]], [0, 2, 3, 6], 4, 4, 1, 5, 10, 0.25f);
+            RegisterRecipe(workbench, itemList[20], [[58, 1], [39, 2], [20, 2]], [0, 2, 3, 7], 5, 5, 1, 5, 10, 0.5f);
+            RegisterRecipe(workbench, itemList[21], [[58, 1], [32, 2], [27, 2], [20, 4]], [0, 2, 3], 9, 9, 1, 5, 10, 0.5f);
             RegisterRecipe(workbench, itemList[22], [[61, 1]], [], 1,1,1,5,5,0.25f);
             RegisterRecipe(workbench, itemList[23], [[60, 1]], [], 1, 1, 1, 5, 5, 0.25f);
 
