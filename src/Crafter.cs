@@ -86,7 +86,7 @@ namespace TellaVex
                         await Task.Delay(delay, destroyCancellationToken);
 
                         for (var i = 0; i < recipe.quantity; i++)
-                            SpawnItemServerRpc(System.Array.IndexOf(recipeList.ToArray(), recipe), (int)(dishValue + Random.Range(recipe.minValue, dishValue * recipe.maxValue)) / recipe.quantity);
+                            SpawnItemServerRpc(recipeList.IndexOf(recipe), (int)(dishValue + Random.Range(recipe.minValue, dishValue * recipe.maxValue)) / recipe.quantity);
 
                         break;
                     }
@@ -101,9 +101,9 @@ namespace TellaVex
         }
 
         [ServerRpc(RequireOwnership = false)]
-        public void SpawnItemServerRpc(int itemList, int dishValue)
+        public void SpawnItemServerRpc(int recipeIndex, int dishValue)
         {
-            foreach (var product in recipeList[itemList].product)
+            foreach (var product in recipeList[recipeIndex].product)
             {
                 var obj = Instantiate(product.spawnPrefab, spawnPos.position, spawnPos.rotation, transform);
                 obj.GetComponent<NetworkObject>().Spawn();

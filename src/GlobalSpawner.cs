@@ -22,7 +22,7 @@ namespace TellaVex
         }
 
         [ServerRpc(RequireOwnership = false)]
-        public void SpawnItemServerRpc(int itemList, float posX, float posY, float posZ)
+        public void SpawnItemServerRpc(int itemIndex, float posX, float posY, float posZ)
     {
             NetworkManager networkManager = this.NetworkManager;
 
@@ -35,7 +35,7 @@ namespace TellaVex
             if (__rpc_exec_stage != __RpcExecStage.Server && (networkManager.IsClient || networkManager.IsHost))
             {
                 FastBufferWriter bufferWriter = __beginSendServerRpc(4034897490u, serverRpcParams, RpcDelivery.Reliable);
-                BytePacker.WriteValueBitPacked(bufferWriter, itemList);
+                BytePacker.WriteValueBitPacked(bufferWriter, itemIndex);
                 bufferWriter.WriteValueSafe(in posX);
                 bufferWriter.WriteValueSafe(in posY);
                 bufferWriter.WriteValueSafe(in posZ);
@@ -49,7 +49,7 @@ namespace TellaVex
 
             __rpc_exec_stage = __RpcExecStage.None;
 
-            Item item = Plugin.itemList.ElementAtOrDefault(itemList);
+            Item item = Plugin.itemList.ElementAtOrDefault(itemIndex);
             if (item == null || item.spawnPrefab == null)
             {
                 return;
@@ -112,12 +112,12 @@ namespace TellaVex
             {
                 return;
             }
-            ByteUnpacker.ReadValueBitPacked(reader, out int itemList);
+            ByteUnpacker.ReadValueBitPacked(reader, out int itemIndex);
             reader.ReadValueSafe(out float posX);
             reader.ReadValueSafe(out float posY);
             reader.ReadValueSafe(out float posZ);
             target.__rpc_exec_stage = __RpcExecStage.Server;
-            ((GlobalSpawner)target).SpawnItemServerRpc(itemList, posX, posY, posZ);
+            ((GlobalSpawner)target).SpawnItemServerRpc(itemIndex, posX, posY, posZ);
             target.__rpc_exec_stage = __RpcExecStage.None;
         }
         private static void __rpc_handler_978084037(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)

@@ -16,7 +16,7 @@ namespace TellaVex {
             foreach (Recipe recipe in recipeList) {
                 if (ingredient.ingredient.Contains(recipe.ingredients[0][0])) {
                     for (int i = 0; i < recipe.quantity; i++) {
-                        SpawnItemServerRpc(System.Array.IndexOf(recipeList.ToArray(), recipe), ((int)(heldObject.scrapValue + Random.Range(recipe.minValue, heldObject.scrapValue * recipe.maxValue)))/recipe.quantity);
+                        SpawnItemServerRpc(recipeList.IndexOf(recipe), ((int)(heldObject.scrapValue + Random.Range(recipe.minValue, heldObject.scrapValue * recipe.maxValue)))/recipe.quantity);
                     }
                     playerWhoTriggered.DespawnHeldObject();
                     return;
@@ -25,9 +25,9 @@ namespace TellaVex {
         }
 
         [ServerRpc(RequireOwnership = false)]
-        public void SpawnItemServerRpc(int itemList, int dishValue) {
-            if (recipeList == null || itemList < 0 || itemList >= recipeList.Count) return;
-            foreach (Item product in recipeList[itemList].product) {
+        public void SpawnItemServerRpc(int recipeIndex, int dishValue) {
+            if (recipeList == null || recipeIndex < 0 || recipeIndex >= recipeList.Count) return;
+            foreach (Item product in recipeList[recipeIndex].product) {
                 GameObject spawnedItem = Instantiate(product.spawnPrefab, spawnPos.position, spawnPos.rotation, transform);
                 spawnedItem.GetComponent<NetworkObject>().Spawn();
                 SpawnItemClientRpc(spawnedItem.GetComponent<NetworkObject>(), dishValue);
