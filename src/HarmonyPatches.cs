@@ -180,7 +180,7 @@ namespace TellaVex
             if (LorrolorCraftCfg.rakeEnable.Value)
             {
                 SpawnableOutsideObject trap = Plugin.bundle.LoadAsset<SpawnableOutsideObject>("Assets/LorrolorCrafting/Asset/Hazard/RakeTrap0.asset");
-                int globalTrapWeight = LorrolorCraftCfg.rakeSpawn0.Value;
+                int globalTrapWeight = LorrolorCraftCfg.rakeSpawnGlobal.Value;
                 List<SpawnableOutsideObjectWithRarity> outsideObjects = new List<SpawnableOutsideObjectWithRarity>();
                 foreach (ExtendedLevel level in PatchedContent.ExtendedLevels)
                 {
@@ -192,16 +192,16 @@ namespace TellaVex
                     }
                     foreach (ContentTag tag in level.ContentTags)
                     {
-                        foreach (string loopItem in LorrolorCraftCfg.rakeSpawn1.Value.Split(',', StringSplitOptions.TrimEntries))
+                        foreach (string loopTag in LorrolorCraftCfg.rakeSpawnByTag.Value.Split(',', StringSplitOptions.TrimEntries))
                         {
-                            if (loopItem == string.Empty)
+                            if (loopTag == string.Empty)
                             {
                                 continue;
                             }
 
                             try
                             {
-                                string[] component = loopItem.Split(':');
+                                string[] component = loopTag.Split(':');
                                 if (component.Length == 3)
                                 {
                                     component = new string[] { component[1], component[2] };
@@ -220,7 +220,7 @@ namespace TellaVex
                             }
                         }
                     }
-                    foreach (string loopPlanet in LorrolorCraftCfg.rakeSpawn2.Value.Split(',', StringSplitOptions.TrimEntries))
+                    foreach (string loopPlanet in LorrolorCraftCfg.rakeSpawnByKey.Value.Split(',', StringSplitOptions.TrimEntries))
                     {
                         if (loopPlanet == string.Empty)
                         {

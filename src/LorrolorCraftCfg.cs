@@ -28,9 +28,9 @@ internal static class LorrolorCraftCfg
     internal static ConfigEntry<string> crusherCraftList;
     internal static ConfigEntry<bool> rakeEnable;
     internal static ConfigEntry<int> rakeDamage;
-    internal static ConfigEntry<int> rakeSpawn0;
-    internal static ConfigEntry<string> rakeSpawn1;
-    internal static ConfigEntry<string> rakeSpawn2;
+    internal static ConfigEntry<int> rakeSpawnGlobal;
+    internal static ConfigEntry<string> rakeSpawnByTag;
+    internal static ConfigEntry<string> rakeSpawnByKey;
     internal static ConfigEntry<int> resource0Spawn;
     internal static ConfigEntry<int> tool0Spawn;
     internal static ConfigEntry<int> hammer0Spawn;
@@ -72,9 +72,9 @@ internal static class LorrolorCraftCfg
 
         rakeEnable = config.Bind("Hazard Spawn", "Rake Traps Enabled", true, "Modify if rake traps spawn.");
         rakeDamage = config.Bind("Hazard Spawn", "Rake Trap Damage", 40, "Modify the damage for rake traps.");
-        rakeSpawn0 = config.Bind("Hazard Spawn", "Rake Trap Global", 8, "Modify the weights for rake traps spawning on any moon.");
-        rakeSpawn1 = config.Bind("Hazard Spawn", "Rake Trap By Tag", "canyon:4,marsh:10", "Modify the weights for rake traps spawning on moons with certain tags.");
-        rakeSpawn2 = config.Bind("Hazard Spawn", "Rake Trap By Key", "Experimentation:5", "Modify the weights for rake traps spawning on moons by certain keys.");
+        rakeSpawnGlobal = config.Bind("Hazard Spawn", "Rake Trap Global", 8, "Modify the weights for rake traps spawning on any moon.");
+        rakeSpawnByTag = config.Bind("Hazard Spawn", "Rake Trap By Tag", "canyon:4,marsh:10", "Modify the weights for rake traps spawning on moons with certain tags.");
+        rakeSpawnByKey = config.Bind("Hazard Spawn", "Rake Trap By Key", "Experimentation:5", "Modify the weights for rake traps spawning on moons by certain keys.");
 
         resource0Spawn = config.Bind("Scrap Spawn", "General Resource Global Spawns", 30, "Modify the weights for resources to spawn as scrap.");
         tool0Spawn = config.Bind("Scrap Spawn", "General Tool Global Spawns", 30, "Modify the weights for tools to spawn as scrap.");
