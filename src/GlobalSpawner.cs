@@ -65,8 +65,6 @@ namespace TellaVex
         [ClientRpc]
         void SpawnItemClientRpc(NetworkObjectReference netObjRef, int value)
     {
-            NetworkObject thisObject;
-
             NetworkManager networkManager = this.NetworkManager;
 
             if (networkManager == null || !networkManager.IsListening)
@@ -88,7 +86,7 @@ namespace TellaVex
             }
 
             __rpc_exec_stage = __RpcExecStage.None;
-            if (netObjRef.TryGet(out thisObject))
+            if (netObjRef.TryGet(out NetworkObject thisObject))
             {
                 thisObject.GetComponent<GrabbableObject>().SetScrapValue(value);
             }

@@ -46,15 +46,13 @@ namespace TellaVex
                 rootObj.itemProperties.spawnPrefab != null &&
                 rootObj.itemProperties.spawnPrefab.TryGetComponent<Ingredient>(out Ingredient sourceItem))
                 {
-                    Ingredient targetItem;
                     if (rootObj.TryGetComponent<Ingredient>(out Ingredient currentItem))
                     {
-                        targetItem = currentItem;
-                        targetItem.ingredient = sourceItem.ingredient;
+                        currentItem.ingredient = sourceItem.ingredient;
                     }
                     else
                     {
-                        targetItem = rootObj.gameObject.AddComponent<Ingredient>();
+                        Ingredient targetItem = rootObj.gameObject.AddComponent<Ingredient>();
                         targetItem.ingredient = sourceItem.ingredient;
                         targetItem.tool = sourceItem.tool;
                     }
@@ -383,16 +381,13 @@ namespace TellaVex
         //Adds ingredient to prefab
         private static void AddIngredient(Item item, short ID)
         {
-            Ingredient thisItem;
-
             if (item.spawnPrefab.TryGetComponent<Ingredient>(out Ingredient currentItem))
             {
-                thisItem = currentItem;
-                thisItem.ingredient.Add(ID);
+                currentItem.ingredient.Add(ID);
             }
             else
             {
-                thisItem = item.spawnPrefab.AddComponent<Ingredient>();
+                Ingredient thisItem = item.spawnPrefab.AddComponent<Ingredient>();
                 thisItem.ingredient.Add(ID);
             }
         }

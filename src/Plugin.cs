@@ -23,10 +23,6 @@ namespace TellaVex
     [BepInDependency("com.github.teamxiaolan.dawnlib", BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
     {
-        public Plugin()
-        {
-        }
-
         private readonly Harmony harmony = new Harmony(GUID);
         private const string GUID = "ObleDor.CraftCore";
         private const string NAME = "ObleDor - Crafting Progression Core";

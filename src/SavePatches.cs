@@ -3,7 +3,6 @@ using System.Linq;
 using Unity.Netcode;
 using Newtonsoft.Json;
 using GameNetcodeStuff;
-using TellaVex;
 using UnityEngine;
 
 namespace TellaVex {
@@ -19,7 +18,7 @@ namespace TellaVex {
             if (!StartOfRound.Instance.IsServer) return;
             try {
                 string worldKey = GameNetworkManager.Instance.currentSaveFileName;
-                ES3.Save<short>(versionSaveKey, (short)0, worldKey);
+                ES3.Save<short>(versionSaveKey, 0, worldKey);
                 if (workbench == null) {
                     ES3.DeleteKey(workbenchSaveKey, worldKey);
                 }
@@ -44,7 +43,7 @@ namespace TellaVex {
             try {
                 string worldKey = GameNetworkManager.Instance.currentSaveFileName;
                 if (ES3.KeyExists(workbenchSaveKey, worldKey) && workbench != null) {
-                    workbench.tools.AddRange(JsonConvert.DeserializeObject<short[]>(ES3.Load<string>(workbenchSaveKey, worldKey)).ToArray());
+                    workbench.tools.AddRange(JsonConvert.DeserializeObject<short[]>(ES3.Load<string>(workbenchSaveKey, worldKey)));
                     workbench.LoadTools();
                 }
             }

@@ -29,7 +29,7 @@ public class Stack : NetworkBehaviour {
 			return;
 		}
 		else if(size != 0 && player.FirstEmptyItemSlot() != -1) {
-			GrabServerRpc(player.NetworkObject, (int)Math.Abs(value / size));
+			GrabServerRpc(player.NetworkObject, (int)(value / size));
 		}
 		return;
 	}
@@ -57,7 +57,7 @@ public class Stack : NetworkBehaviour {
 	[ServerRpc(RequireOwnership = false)]
 	private void GrabServerRpc(NetworkObjectReference netPlayerRef, int valSub) {
 		if(size == 0) return;
-		valSub = (int)Math.Abs(value / size);
+		valSub = (int)(value / size);
 		NetworkObject spawned = Instantiate(item.spawnPrefab, transform.position, transform.rotation, transform).GetComponent<NetworkObject>();
 		spawned.Spawn(false);
 		
